@@ -54,7 +54,7 @@ namespace ConsoleApplication1
             //Datei herunterladen
             WebClient dl_client = new WebClient();
             Console.WriteLine("ZalreZa Launcher wird aktualisiert...");
-            dl_client.DownloadFile(dl_gesamt, cwd + "\\" + dl_exe);
+            dl_client.DownloadFile(dl_gesamt, Path.Combine(cwd, dl_exe));
             Console.WriteLine("Aktualisierung abgeschlossen...");
             //------ ENDE DOWNLOAD ------
 
