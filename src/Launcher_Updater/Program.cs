@@ -54,8 +54,13 @@ namespace ConsoleApplication1
             //Datei herunterladen
             WebClient dl_client = new WebClient();
             Console.WriteLine("ZalreZa Launcher wird aktualisiert...");
-            dl_client.DownloadFile(dl_gesamt, Path.Combine(cwd, dl_exe));
-            Console.WriteLine("Aktualisierung abgeschlossen...");
+            try
+            {   //Erst temporär, damit bei Abbruch der alte Launcher bleibt
+                dl_client.DownloadFile(dl_gesamt, Path.Combine(cwd, dl_exe) + ".tmp");
+                File.Move(Path.Combine(cwd, dl_exe) + ".tmp", Path.Combine(cwd, dl_exe), true);
+                Console.WriteLine("Aktualisierung abgeschlossen...");
+            }
+            catch (Exception) { Console.WriteLine("Aktualisierung fehlgeschlagen..."); }
             //------ ENDE DOWNLOAD ------
 
             Console.WriteLine("\r\nBeliebige Taste zum Beenden drücken...");

@@ -11,9 +11,10 @@ public class UpdaterTests
     static readonly string Target = Path.Combine(AppContext.BaseDirectory, "ZalreZa Launcher.exe");
 
     // Runs the updater's Main; a listener behind the proxy stands in for the download server.
-    static string RunUpdater(byte[] served)
+    static string RunUpdater(byte[] served, int drop = 0)
     {
-        File.Delete(Target);
+        File.WriteAllText(Target, "old");
+        int requests = 0;
         var server = new HttpListener();
         server.Prefixes.Add("http://+:8123/");
         server.Start();
@@ -22,6 +23,7 @@ public class UpdaterTests
             while (true)
             {
                 var context = server.GetContext();
+                if (++requests == drop) { context.Response.ContentLength64 = 9; context.Response.Abort(); continue; }
                 bool found = served != null && context.Request.RawUrl == "http://updates.example/@launcher/ZalreZa%20Launcher.exe";
                 context.Response.StatusCode = found ? 200 : 404;
                 context.Response.Close(found ? served : new byte[0], false);
@@ -49,9 +51,11 @@ public class UpdaterTests
     }
 
     [Fact]
-    public void ReportsAFileMissingOnTheServerAndWritesNothing()
+    public void ReportsAFailureAndKeepsTheOldLauncher()
     {
         Assert.Contains("Verbindung zum Download-Server fehlgeschlagen...", RunUpdater(null));
-        Assert.False(File.Exists(Target));
+        Assert.Equal("old", File.ReadAllText(Target));
+        Assert.Contains("Aktualisierung fehlgeschlagen...", RunUpdater(new byte[] { 1 }, 2));
+        Assert.Equal("old", File.ReadAllText(Target));
     }
 }
