@@ -54,10 +54,11 @@ namespace ConsoleApplication1
             //Datei herunterladen
             WebClient dl_client = new WebClient();
             Console.WriteLine("ZalreZa Launcher wird aktualisiert...");
+            string dl_ziel = Path.Combine(cwd, dl_exe);
             try
             {   //Erst temporär, damit bei Abbruch der alte Launcher bleibt
-                dl_client.DownloadFile(dl_gesamt, Path.Combine(cwd, dl_exe) + ".tmp");
-                File.Move(Path.Combine(cwd, dl_exe) + ".tmp", Path.Combine(cwd, dl_exe), true);
+                dl_client.DownloadFile(dl_gesamt, dl_ziel + ".tmp");
+                File.Move(dl_ziel + ".tmp", dl_ziel, true);
                 Console.WriteLine("Aktualisierung abgeschlossen...");
             }
             catch (Exception) { Console.WriteLine("Aktualisierung fehlgeschlagen..."); }
