@@ -15,7 +15,7 @@ namespace ConsoleApplication1
             string dl_pfad = "http://updates.example/@launcher/"; //Pfad, wo die aktuelle EXE liegt
             string dl_exe = "ZalreZa Launcher.exe";
             string dl_gesamt = null;
-            string cwd = Path.GetDirectoryName((Assembly.GetExecutingAssembly().Location));
+            string cwd = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             dl_gesamt = dl_pfad + dl_exe;
             //------ ENDE Init ------
